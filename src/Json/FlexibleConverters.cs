@@ -93,10 +93,15 @@ public sealed class FlexibleStringArrayConverter : JsonConverter<List<string>>
         if (reader.TokenType == JsonTokenType.StartArray)
         {
             var items = new List<string>();
-            // Reads up to the closing bracket; nested arrays or objects inside would not be
-            // skipped, only read past token by token.
+            // Reads up to the closing bracket; nested arrays or objects inside are skipped whole.
             while (reader.Read() && reader.TokenType != JsonTokenType.EndArray)
             {
+                if (reader.TokenType is JsonTokenType.StartArray or JsonTokenType.StartObject)
+                {
+                    reader.Skip();
+                    continue;
+                }
+
                 string? raw = reader.TokenType switch
                 {
                     JsonTokenType.String => reader.GetString(),

@@ -1,3 +1,5 @@
+using GalriTo.Core.Branding;
+
 namespace GalriTo.Core.Persistence;
 
 public static class AppPaths
@@ -6,7 +8,7 @@ public static class AppPaths
     /// Every persisted file sits under the user's local application data folder.
     /// </summary>
     public static string Root { get; } =
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ElreVex");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), BrandConfig.DataFolder);
 
     public static string Cache => Path.Combine(Root, "cache");
     public static string Images => Path.Combine(Cache, "images");

@@ -56,10 +56,9 @@ public sealed class LibraryService
 
     public int ChannelCount(string? categoryId, MediaKind kind)
     {
-        // Series never match the empty category shortcut used for channels: a null or blank id
-        // counts only series whose CategoryId equals it.
+        // Series count what SeriesIn shows: a null or blank id counts the whole list.
         if (kind == MediaKind.Series)
-            return SeriesList.Count(s => s.CategoryId == categoryId);
+            return SeriesIn(categoryId).Count();
         return ChannelsIn(categoryId, kind).Count();
     }
 

@@ -16,7 +16,8 @@ internal static class TestData
     {
         var home = Path.Combine(Path.GetTempPath(), "orbit-tests-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
+        // GetFolderPath gives "" for a folder that does not exist, so it is made first.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(home, "data")).FullName);
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(home, true);
     }
 }
