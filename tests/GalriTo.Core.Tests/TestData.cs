@@ -1,5 +1,9 @@
 using System.Runtime.CompilerServices;
+using GalriTo.Core.Models;
+using GalriTo.Core.Networking;
 using GalriTo.Core.Persistence;
+using GalriTo.Core.Services;
+using XtreamStandIn;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -31,5 +35,42 @@ public abstract class DataFolderTest
     {
         if (Directory.Exists(AppPaths.Root))
             Directory.Delete(AppPaths.Root, true);
+    }
+}
+
+/// <summary>
+/// A test against the stand-in panel, started in-process on a free port; the resolver points at it.
+/// </summary>
+public abstract class PanelTest : DataFolderTest, IDisposable
+{
+    protected const string Code = "ORBIT-2026";
+    protected const string User = "demo";
+    protected const string Pass = "demo-pass";
+
+    protected StandInPanel Panel { get; } = StandInPanel.StartOnFreePort();
+
+    protected PanelTest() => CodeResolverClient.BaseUrl = Panel.Address;
+
+    public void Dispose() => Panel.Dispose();
+
+    /// <summary>The account a user gets by typing the code: the server comes from the resolver.</summary>
+    protected static async Task<PlaylistProfile> ResolveProfileAsync()
+    {
+        var server = await CodeResolverClient.ResolveAsync(Code);
+        return new PlaylistProfile
+        {
+            Id = PlaylistProfile.StableId(Code, User), DisplayName = Code, Host = server.Host, Port = server.Port,
+            UseHttps = server.UseHttps, Username = User, StreamFormat = server.StreamFormat, CreatedAt = DateTime.UtcNow,
+        };
+    }
+
+    /// <summary>Activates the account by the test's own call, then signs in as the app does.</summary>
+    protected async Task<AppSession> SignInAsync()
+    {
+        Panel.Activate(User, DateTime.Now.AddDays(30));
+        var session = new AppSession();
+        await session.LoginAsync(await ResolveProfileAsync(), Pass);
+        Assert.True(session.IsAuthenticated, session.AuthError);
+        return session;
     }
 }
