@@ -73,4 +73,14 @@ public abstract class PanelTest : DataFolderTest, IDisposable
         Assert.True(session.IsAuthenticated, session.AuthError);
         return session;
     }
+
+    /// <summary>Polls until the condition holds, failing after ten seconds.</summary>
+    protected static async Task WaitAsync(Func<bool> condition)
+    {
+        for (var waited = 0; !condition(); waited += 20)
+        {
+            Assert.True(waited < 10_000, "timed out");
+            await Task.Delay(20);
+        }
+    }
 }
