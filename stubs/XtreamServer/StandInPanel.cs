@@ -188,13 +188,13 @@ public sealed class StandInPanel : IDisposable
     private JsonArray List(string section, string? category, params string[] hidden)
     {
         var result = new JsonArray();
-        foreach (var entry in Copy(section).Select(e => e!.AsObject()))
+        foreach (var entry in _catalogue[section]!.AsArray().Select(e => e!.DeepClone().AsObject()))
         {
             if (!string.IsNullOrEmpty(category) && (string?)entry["category_id"] != category)
                 continue;
             foreach (var name in hidden)
                 entry.Remove(name);
-            result.Add(entry.DeepClone());
+            result.Add(entry);
         }
 
         return result;
