@@ -119,8 +119,7 @@ public sealed class StandInPanel : IDisposable
     private void PlayerApi(System.Collections.Specialized.NameValueCollection query, HttpListenerResponse response)
     {
         var username = query["username"] ?? "";
-        var known = _catalogue["accounts"]!.AsArray()
-            .Any(a => (string?)a!["username"] == username && (string?)a["password"] == query["password"]);
+        var known = IsAccount(username, query["password"]);
         var action = query["action"];
         if (action is null)
         {
@@ -152,6 +151,9 @@ public sealed class StandInPanel : IDisposable
         else
             Json(response, 200, reply);
     }
+
+    private bool IsAccount(string? username, string? password) =>
+        _catalogue["accounts"]!.AsArray().Any(a => (string?)a!["username"] == username && (string?)a["password"] == password);
 
     private JsonObject LoginReply(string username, string password)
     {
@@ -264,8 +266,7 @@ public sealed class StandInPanel : IDisposable
     /// </summary>
     private async Task StreamAsync(string[] parts, string? range, HttpListenerResponse response)
     {
-        if (parts.Length != 4 || !_catalogue["accounts"]!.AsArray()
-                .Any(a => (string?)a!["username"] == parts[1] && (string?)a["password"] == parts[2]))
+        if (parts.Length != 4 || !IsAccount(parts[1], parts[2]))
         {
             response.StatusCode = 401;
             return;
