@@ -12,6 +12,9 @@ public sealed class FlexibleStringConverter : JsonConverter<string>
 {
     public override string Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        // An object or array is skipped whole and reads as the default of the last branch; a
+        // scalar is left as it is.
+        reader.Skip();
         return reader.TokenType switch
         {
             JsonTokenType.String => reader.GetString() ?? "",
@@ -35,6 +38,9 @@ public sealed class FlexibleIntConverter : JsonConverter<int>
 {
     public override int Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        // An object or array is skipped whole and reads as the default of the last branch; a
+        // scalar is left as it is.
+        reader.Skip();
         return reader.TokenType switch
         {
             JsonTokenType.Number => reader.TryGetInt32(out var i) ? i : (int)reader.GetDouble(),
@@ -58,6 +64,9 @@ public sealed class FlexibleBoolConverter : JsonConverter<bool>
 {
     public override bool Read(ref Utf8JsonReader reader, Type typeToConvert, JsonSerializerOptions options)
     {
+        // An object or array is skipped whole and reads as the default of the last branch; a
+        // scalar is left as it is.
+        reader.Skip();
         return reader.TokenType switch
         {
             JsonTokenType.True => true,

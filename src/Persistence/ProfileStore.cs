@@ -62,12 +62,15 @@ public sealed class ProfileStore
         Profiles.RemoveAll(p => p.Id == profile.Id);
         SecretStore.Delete(PasswordKey(profile.Id));
         // These names must match the per-profile file names used by the stores, or their files
-        // outlive the profile.
+        // outlive the profile; each file's backup goes with it.
         foreach (var name in new[] { "favorites", "progress", "hidden", "locked" })
         {
             var path = Path.Combine(AppPaths.Root, $"{name}.{profile.Id}.json");
-            if (File.Exists(path))
-                File.Delete(path);
+            foreach (var file in new[] { path, AtomicFile.BackupPath(path) })
+            {
+                if (File.Exists(file))
+                    File.Delete(file);
+            }
         }
         var catalog = Path.Combine(AppPaths.Catalogs, profile.Id.ToString());
         if (Directory.Exists(catalog))

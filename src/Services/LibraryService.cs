@@ -28,6 +28,7 @@ public sealed class LibraryService
 
     private readonly XtreamClient _client;
     private readonly PlaylistProfile _profile;
+    private readonly object _cacheGate = new();
     private LiveStreamFormat _liveFormat;
 
     public LibraryService(XtreamClient client, PlaylistProfile profile, LiveStreamFormat liveFormat)
@@ -217,19 +218,24 @@ public sealed class LibraryService
 
     private void SaveDiskCache()
     {
-        JsonFile.Save(
-            CachePath(),
-            new LibraryDiskCache
-            {
-                LiveCategories = LiveCategories,
-                LiveChannels = LiveChannels,
-                VodCategories = VodCategories,
-                VodChannels = VodChannels,
-                SeriesCategories = SeriesCategories,
-                SeriesList = SeriesList,
-                RecentMovies = RecentMovies,
-                RecentSeries = RecentSeries
-            });
+        // The snapshot and its write are one step, so a load that saves later never writes older
+        // lists.
+        lock (_cacheGate)
+        {
+            JsonFile.Save(
+                CachePath(),
+                new LibraryDiskCache
+                {
+                    LiveCategories = LiveCategories,
+                    LiveChannels = LiveChannels,
+                    VodCategories = VodCategories,
+                    VodChannels = VodChannels,
+                    SeriesCategories = SeriesCategories,
+                    SeriesList = SeriesList,
+                    RecentMovies = RecentMovies,
+                    RecentSeries = RecentSeries
+                });
+        }
     }
 
     /// <summary>

@@ -96,7 +96,7 @@ public sealed class StandInPanel : IDisposable
             else if (path == "/player_api.php")
                 PlayerApi(request.QueryString, response);
             else
-                await StreamAsync(path.Trim('/').Split('/'), request.Headers["Range"], response);
+                await StreamAsync(path.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray(), request.Headers["Range"], response);
         }
         catch (Exception)
         {

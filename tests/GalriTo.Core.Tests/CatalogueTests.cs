@@ -40,6 +40,15 @@ public sealed class CatalogueTests : PanelTest
         var profile = session.CurrentProfile!;
         var cached = new LibraryService(new XtreamClient(profile, "unused"), profile, LiveStreamFormat.Ts);
         Assert.True(cached.HasWarmHomeCache);
+        // A first refresh of an empty cache, as at a first sign-in, read back by a new service: the
+        // three loads run at once, and a lost kind showed in only a few rounds, hence so many.
+        for (var round = 0; round < 500; round++)
+        {
+            var empty = new PlaylistProfile { Id = Guid.NewGuid() };
+            await new LibraryService(session.Client!, empty, LiveStreamFormat.Ts).RefreshAllAsync();
+            var fresh = new LibraryService(session.Client!, empty, LiveStreamFormat.Ts);
+            Assert.Equal((4, 5, 2), (fresh.LiveChannels.Count, fresh.VodChannels.Count, fresh.SeriesList.Count));
+        }
         Assert.Equal([203, 202, 201, 205, 204], cached.RecentMovies.Select(m => m.StreamId));
         Assert.Equal([301, 302], cached.RecentSeries.Select(s => s.SeriesId));
         Assert.Equal(["Sports One", "Sports Two"], cached.ChannelsIn("2", MediaKind.Live).Select(c => c.Name));

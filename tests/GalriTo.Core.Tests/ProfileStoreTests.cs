@@ -15,9 +15,15 @@ public sealed class ProfileStoreTests : DataFolderTest
         };
         store.AddOrUpdate(profile, "s3cret");
         var movie = new Channel { Id = "movie-1" };
-        new FavoritesStore(profile.Id).Toggle(movie);
-        new ProgressStore(profile.Id).Save(movie, 10, 100);
-        new ParentalStore(profile.Id).Toggle(movie);
+        // Each store saves twice, so each file has a backup beside it.
+        for (var save = 0; save < 2; save++)
+        {
+            new FavoritesStore(profile.Id).Toggle(movie);
+            new ProgressStore(profile.Id).Save(movie, 10 + save, 100);
+            new HiddenCategoriesStore(profile.Id).Toggle(MediaKind.Movie, "10");
+            new ParentalStore(profile.Id).Toggle(movie);
+        }
+        Assert.NotEmpty(Directory.GetFiles(AppPaths.Root, $"*{profile.Id}*.bak"));
 
         var reloaded = new ProfileStore();
         Assert.Equal(profile.Id, reloaded.FindMatching("ORBIT-1", "ana")?.Id);
