@@ -321,12 +321,12 @@ public sealed class XtreamSeries
 
 public sealed class XtreamSeriesInfo
 {
-    public List<XtreamSeason> Seasons { get; set; }
+    public List<XtreamSeason> Seasons { get; set; } = [];
     public XtreamSeriesDetail? Info { get; set; }
     /// <summary>
     /// Keyed by the season as text, each entry holding that season's episodes.
     /// </summary>
-    public Dictionary<string, List<XtreamEpisode>> Episodes { get; set; }
+    public Dictionary<string, List<XtreamEpisode>> Episodes { get; set; } = new();
 }
 
 public sealed class XtreamSeason
