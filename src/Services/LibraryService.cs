@@ -116,8 +116,7 @@ public sealed class LibraryService
         Raise();
         try
         {
-            var categories = await _client.LiveCategoriesAsync(cancellationToken).ConfigureAwait(false);
-            LiveCategories = categories;
+            LiveCategories = await _client.LiveCategoriesAsync(cancellationToken).ConfigureAwait(false);
             var streams = await _client.LiveStreamsAsync(null, cancellationToken).ConfigureAwait(false);
             var ext = _liveFormat.FileExtension();
             // The extension is taken once per load, so channels loaded before SetLiveFormat keep
@@ -145,8 +144,7 @@ public sealed class LibraryService
         Raise();
         try
         {
-            var categories = await _client.VodCategoriesAsync(cancellationToken).ConfigureAwait(false);
-            VodCategories = categories;
+            VodCategories = await _client.VodCategoriesAsync(cancellationToken).ConfigureAwait(false);
             var streams = await _client.VodStreamsAsync(null, cancellationToken).ConfigureAwait(false);
             VodChannels = streams.Select(Channel.FromMovie).ToList();
             // Newest 24 films; items without AddedAt sort last, and equal dates fall back to the
@@ -176,8 +174,7 @@ public sealed class LibraryService
         Raise();
         try
         {
-            var categories = await _client.SeriesCategoriesAsync(cancellationToken).ConfigureAwait(false);
-            SeriesCategories = categories;
+            SeriesCategories = await _client.SeriesCategoriesAsync(cancellationToken).ConfigureAwait(false);
             var series = await _client.SeriesAsync(null, cancellationToken).ConfigureAwait(false);
             SeriesList = series;
             // Newest 24 series by PanelRecency, with ties broken by the higher series id.
@@ -241,7 +238,7 @@ public sealed class LibraryService
     /// <summary>
     /// One cache file per profile id; ProfileStore.Remove deletes this same name and its backup.
     /// </summary>
-    private string CachePath() => System.IO.Path.Combine(AppPaths.Catalogs, $"{_profile.Id}.json");
+    private string CachePath() => Path.Combine(AppPaths.Catalogs, $"{_profile.Id}.json");
 
     /// <summary>
     /// Exceptions from listeners are swallowed so that a faulty handler cannot abort a load or skip
