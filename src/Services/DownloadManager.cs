@@ -111,12 +111,10 @@ public sealed class DownloadManager : IDisposable
 
     public void Resume(string id)
     {
-        DownloadItem item;
+        DownloadItem? item;
         lock (_gate)
         {
-            // The null-forgiving operator only silences the compiler. The next line still handles
-            // a missing id.
-            item = Items.FirstOrDefault(i => i.Id == id)!;
+            item = Items.FirstOrDefault(i => i.Id == id);
             if (item is null || item.Status is DownloadStatus.Queued or DownloadStatus.Running or DownloadStatus.Completed) return;
             item.Status = DownloadStatus.Queued;
             item.Error = null;
